@@ -251,11 +251,10 @@ namespace SampleMineApplication
                 Gateway gateway = _Server.FindGateway(gatewayID);
                 if (gateway != null)
                 {
-                    gateway.ServerHostAddress = "u1.sensorsgateway.com";
-                    gateway.Port = 3000;
+                    gateway.UpdateServerInformation("u1.sensorsgateway.com", 3000);
                     // The host and port are assigned first. IsDirty is raised only after both are
                     // set.
-                    gateway.IsDirty = true;
+                    gateway.ForceConfiguration();
                     PrintOutput("update pending.");
                 }
                 else

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Windows.Forms;
 using Belvador;
+using Mine = Belvador.Mine;
 
 namespace SampleMineApplication
 {

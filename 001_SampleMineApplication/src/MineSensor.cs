@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Belvador;
+using Mine = Belvador.Mine;
 
 namespace SampleMineApplication
 {
@@ -41,8 +42,8 @@ namespace SampleMineApplication
             this.txtReportInterval.Text = this._Sensor.ReportInterval.ToString();
 
             // Editing is locked while the general config is still dirty.
-            this.txtReportInterval.Enabled = !(this._Sensor.GeneralConfigDirty);
-            this.btnUpdateConfig1.Enabled = !(this._Sensor.GeneralConfigDirty);
+            this.txtReportInterval.Enabled = !(this._Sensor.GeneralConfig1Dirty);
+            this.btnUpdateConfig1.Enabled = !(this._Sensor.GeneralConfig1Dirty);
         }
 
         private void btnUpdateConfig1_Click(object sender, EventArgs e)

@@ -1,3 +1,4 @@
+using BaseApplication;
  using System.Collections.Generic;
  using System.Linq;
 

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Linq;
 using System.IO;
+using BaseApplication;
 
 namespace Belvador.Mine
 {
@@ -349,7 +350,7 @@ namespace Belvador.Mine
                 }
                 // Persisting and the message event happen after the reply is written, so a send
                 // failure skips both through the catch.
-                if (persistGateway) OnPersistGateway(sensorGateway.GatewayID);
+                if (persistGateway) OnPersistGateway(sensorGateway);
                 if (!IsDuplicatePacket)
                 {
                     OnGatewayMessage(gatewayMessage);
@@ -485,7 +486,10 @@ namespace Belvador.Mine
                 if (msg.Command == 85 || msg.Command == 86)
                 {
                     SensorMessage sensorMessage = new SensorMessage(Convert.ToUInt32(msg.DM_SensorID), msg.DM_NodeDesc, msg.DM_MessageDate, msg.DM_State, msg.DM_RssiInbound, msg.DM_Voltage, msg.DM_RawData);
-                    messageList.Add(sensorMessage);
+                    if (FindSensor(sensorMessage.SensorID) == null)
+                        OnUnknownSensor(sensorMessage.SensorID, (eSensorApplication)msg.DM_NodeDesc);
+                    else
+                        messageList.Add(sensorMessage);
                 }
                 else
                 {
@@ -555,14 +559,14 @@ namespace Belvador.Mine
                     sensor.ProfileConfig2Dirty = false;
                     break;
             }
-            OnPersistSensor(sensor.SensorID);
+            OnPersistSensor(sensor);
         }
         private void HandleReadDataAck(object sender, ReadConfigEventArgs e)
         {
             Sensor sensor = FindSensor(Convert.ToUInt32(e.SensorID));
             if (sensor == null) return;
             sensor.FillConfig((eConfigSection)e.ConfigSection, e.Data);
-            OnPersistSensor(sensor.SensorID);
+            OnPersistSensor(sensor);
         }
         private void HandleActionControlAck(object sender, ActionCtrlEventArgs e)
         {
@@ -574,7 +578,7 @@ namespace Belvador.Mine
             if (sensor.ActionControlCommands.Count > 0)
                 sensor.ActionControlCommands.RemoveAt(0);
             sensor.ActionControlCommandIsUrgent = false;
-            OnPersistSensor(sensor.SensorID);
+            OnPersistSensor(sensor);
         }
         private void HandleParentMessage(object sender, ParentMessageEventArgs e)
         {
@@ -1194,7 +1198,7 @@ namespace Belvador.Mine
 
         #endregion Methods 
 
-        #region Events (6) 
+        #region Events (8) 
 
         /// <summary>
         /// Calls each subscriber separately so one failing handler does not stop the others; its
@@ -1245,10 +1249,10 @@ namespace Belvador.Mine
         /// <summary>
         /// Called when [persist gateway].
         /// </summary>
-        /// <param name="gatewayID">The gateway ID.</param>
-        protected virtual void OnPersistGateway(uint gatewayID)
+        /// <param name="gateway">The gateway.</param>
+        protected virtual void OnPersistGateway(Gateway gateway)
         {
-            RaiseEventHelper(PersistGateway, new HandlePersistGatewayEventArgs(gatewayID));
+            RaiseEventHelper(PersistGateway, new HandlePersistGatewayEventArgs(gateway));
         }
         #endregion
 
@@ -1259,10 +1263,10 @@ namespace Belvador.Mine
         /// <summary>
         /// Called when [persist Sensor].
         /// </summary>
-        /// <param name="sensorID">The Sensor ID.</param>
-        protected virtual void OnPersistSensor(uint sensorID)
+        /// <param name="sensor">The Sensor.</param>
+        protected virtual void OnPersistSensor(Sensor sensor)
         {
-            RaiseEventHelper(PersistSensor, new HandlePersistSensorEventArgs(sensorID));
+            RaiseEventHelper(PersistSensor, new HandlePersistSensorEventArgs(sensor));
         }
         #endregion
 
@@ -1288,6 +1292,28 @@ namespace Belvador.Mine
         protected virtual void OnSensorMessages(List<SensorMessage> sensorMessages, uint gatewayID)
         {
             RaiseEventHelper(SensorMessage, new SensorMessagesEventArgs(sensorMessages, gatewayID));
+        }
+        #endregion
+
+        #region UnknownGateway
+        // Delegate declaration.
+        public event EventHandler<UnknownGatewayEventArgs> UnknownGateway;
+
+        // Raised by the sockets for a packet from a gateway that is not registered.
+        protected internal virtual void OnUnknownGateway(uint gatewayID)
+        {
+            RaiseEventHelper(UnknownGateway, new UnknownGatewayEventArgs(gatewayID));
+        }
+        #endregion
+
+        #region UnknownSensor
+        // Delegate declaration.
+        public event EventHandler<UnknownSensorEventArgs> UnknownSensor;
+
+        // Raised for a data message from a sensor that is not registered.
+        protected virtual void OnUnknownSensor(uint sensorID, eSensorApplication application)
+        {
+            RaiseEventHelper(UnknownSensor, new UnknownSensorEventArgs(sensorID, application));
         }
         #endregion
 

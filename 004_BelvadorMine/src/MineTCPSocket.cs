@@ -214,6 +214,8 @@ namespace Belvador.Mine
                         String endpoints = String.Format("{0} -> {1}", tcpClient.Client.RemoteEndPoint, tcpClient.Client.LocalEndPoint);
                         ServerInstance.ProcessPacket(IP, DesignatedGateway, Socket);
                     }
+                    else
+                        ServerInstance.OnUnknownGateway(IP.GatewayID);
                 }
             }
             catch (Exception ex)

@@ -215,6 +215,8 @@ namespace Belvador.Mine
                     {
                         ServerInstance.ProcessPacket(IP, DesignatedGateway, clientEndPoint, udpListener);
                     }
+                    else
+                        ServerInstance.OnUnknownGateway(IP.GatewayID);
 
                     lock (UdpConLock)
                     {
