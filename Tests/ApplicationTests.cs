@@ -82,5 +82,15 @@ namespace Tests
             Assert.Equal(new long[] { 10, 0, 500, 2, 1, 0 }, new long[] { sensor.Recovery, sensor.MinimumThreshold, sensor.MaximumThreshold, sensor.Calibration1, sensor.Calibration3, sensor.Calibration4 });
             Assert.True(sensor.GeneralConfig2Dirty && sensor.ProfileConfig1Dirty && sensor.ProfileConfig2Dirty);
         }
+
+        [Fact]
+        public void GenericDataSensor_TakesANewReportInterval()
+        {
+            Belvador.Mine.Sensor sensor = new Belvador.Mine.Sensor(6, eSensorApplication.GenericData, "2.5.2.0", "Commercial");
+            sensor.ActiveStateInterval = 120;
+
+            _ApplicationBase.GetType((long)sensor.BelvadorApplication).CallStaticMethod("UpdateSensorHeartBeat", new object[] { sensor, 20.0, true });
+            Assert.Equal(new object[] { 20.0, 20.0, true }, new object[] { sensor.ReportInterval, sensor.ActiveStateInterval, sensor.GeneralConfig1Dirty });
+        }
     }
 }

@@ -28,6 +28,18 @@ namespace Belvador
             });
         }
 
+        /// <summary>
+        /// Sets the sensor's report interval, keeps its active state interval no larger, and marks
+        /// General_1 to be sent when sendSensorUpdate is set.
+        /// </summary>
+        public static void UpdateSensorHeartBeat(BaseApplication.Sensor sens, double heartbeat, bool sendSensorUpdate)
+        {
+            sens.ReportInterval = heartbeat;
+            if (sens.ReportInterval < sens.ActiveStateInterval)
+                sens.ActiveStateInterval = sens.ReportInterval;
+            sens.GeneralConfig1Dirty = sendSensorUpdate;
+        }
+
         // Application defaults (intervals in minutes)
         public static double DefaultReportInterval { get { return 10; } }
         public static double DefaultActiveStateInterval { get { return 10; } }

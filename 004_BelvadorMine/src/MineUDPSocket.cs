@@ -76,6 +76,7 @@ namespace Belvador.Mine
         internal void StopUDPListeners()
         {
             UDPListener.Close();
+            UDPListener = null;
 
             int loop = 30;
             while (_RunningClients > 0 && loop > 0)
@@ -96,6 +97,7 @@ namespace Belvador.Mine
             try
             {
                 UdpClient tl = (UdpClient)ar.AsyncState;
+                if (tl != UDPListener) return; // closed by StopUDPListeners
                 IPEndPoint ipe = (IPEndPoint)tl.Client.LocalEndPoint;
                 var clientEP = new IPEndPoint(IPAddress.Any, 0);
 
@@ -108,7 +110,7 @@ namespace Belvador.Mine
                 {
                     ServerInstance.OnLogException(ex, "MineUDPSocket.HandleUDPRequestAsync(IAsyncResult ar) -> UdpSocket.EndReceiveFrom(ar, ref clientEP)");
                     tl.Close();
-                    UdpClient nl = new UdpClient(ipe);
+                    UdpClient nl = UDPListener = new UdpClient(ipe);
                     nl.BeginReceive(new AsyncCallback(HandleUDPRequestAsync), nl);
                     return;
                 }
@@ -121,7 +123,7 @@ namespace Belvador.Mine
                 catch (Exception ex)
                 {
                     ServerInstance.OnLogException(ex, "MineUDPSocket.HandleUDPRequestAsync(IAsyncResult ar) -> UdpSocket.BeginReceive(HandleUDPRequestAsync, UdpListener)");
-                    UdpClient nl = new UdpClient(ipe);
+                    UdpClient nl = UDPListener = new UdpClient(ipe);
                     nl.BeginReceive(new AsyncCallback(HandleUDPRequestAsync), nl);
                 }
 
