@@ -75,8 +75,9 @@ namespace Belvador.Mine
 
         internal void StopUDPListeners()
         {
-            UDPListener.Close();
-            UDPListener = null;
+            // Cleared before closing, so the receive that closing completes sees it was stopped.
+            UdpClient listener = Interlocked.Exchange(ref _UDPListener, null);
+            if (listener != null) listener.Close();
 
             int loop = 30;
             while (_RunningClients > 0 && loop > 0)
