@@ -573,8 +573,8 @@ namespace Belvador.Mine
             Sensor sensor = FindSensor(Convert.ToUInt32(e.SID));
             if (sensor == null) return;
             // An action ack consumes the oldest queued command only; the queue is treated as
-            // first-in first-out.
-            sensor.PendingActionControlCommand = false;
+            // first-in first-out, and stays pending while commands remain after it.
+            sensor.PendingActionControlCommand = sensor.ActionControlCommands.Count > 1;
             if (sensor.ActionControlCommands.Count > 0)
                 sensor.ActionControlCommands.RemoveAt(0);
             sensor.ActionControlCommandIsUrgent = false;
@@ -734,8 +734,8 @@ namespace Belvador.Mine
         /// <summary>
         /// Builds one page of downlink frames: dirty configuration sections first, then queued
         /// action commands, sensor by sensor. The first packet.MessageCount items are skipped as
-        /// already delivered, the page stops before exceeding 1024 bytes, and byte 15 is set when
-        /// more than 290 frames were added so the gateway asks for another page.
+        /// already delivered, and byte 15 is set when the page stops before exceeding 1024 bytes or
+        /// after more than 290 frames, so the gateway asks for another page.
         /// </summary>
         private byte[] RetrieveMessages(Gateway gateway, InboundPacket packet, byte[] header)
         {
@@ -761,9 +761,9 @@ namespace Belvador.Mine
                         if (messageCount > packet.MessageCount)
                         {
                             MSAPI newMSG = new MSAPI(sensor.ConfigSection(eConfigSection.General_1), 0);
-                            // A break here only leaves the current sensor's checks, not the outer
-                            // loop, so later sensors can still add smaller frames.
-                            if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) break;
+                            // A full page ends here and sets the more flag, so the gateway asks
+                            // for the next page.
+                            if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) { ExceededMaxMessageLength = true; break; }
                             finalMessageCount++;
                             memBuffer.Write(newMSG.frame, 0, newMSG.frame.Length);
                         }
@@ -774,7 +774,7 @@ namespace Belvador.Mine
                         if (messageCount > packet.MessageCount)
                         {
                             MSAPI newMSG = new MSAPI(sensor.ConfigSection(eConfigSection.General_2), 0);
-                            if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) break;
+                            if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) { ExceededMaxMessageLength = true; break; }
                             finalMessageCount++;
                             memBuffer.Write(newMSG.frame, 0, newMSG.frame.Length);
                         }
@@ -785,7 +785,7 @@ namespace Belvador.Mine
                         if (messageCount > packet.MessageCount)
                         {
                             MSAPI newMSG = new MSAPI(sensor.ConfigSection(eConfigSection.Profile_1), 0);
-                            if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) break;
+                            if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) { ExceededMaxMessageLength = true; break; }
                             finalMessageCount++;
                             memBuffer.Write(newMSG.frame, 0, newMSG.frame.Length);
                         }
@@ -796,7 +796,7 @@ namespace Belvador.Mine
                         if (messageCount > packet.MessageCount)
                         {
                             MSAPI newMSG = new MSAPI(sensor.ConfigSection(eConfigSection.Profile_2), 0);
-                            if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) break;
+                            if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) { ExceededMaxMessageLength = true; break; }
                             finalMessageCount++;
                             memBuffer.Write(newMSG.frame, 0, newMSG.frame.Length);
                         }
@@ -812,7 +812,7 @@ namespace Belvador.Mine
                                 // Only the first command sent for an urgent sensor is marked with
                                 // priority 2; the rest go with 0.
                                 MSAPI newMSG = new MSAPI(actionControlFrame, (firstActionCommand && sensor.ActionControlCommandIsUrgent) ? (byte)2 : (byte)0);
-                                if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) break; //if we are over break
+                                if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) { ExceededMaxMessageLength = true; break; } //if we are over break
                                 firstActionCommand = false;
                                 finalMessageCount++;
                                 memBuffer.Write(newMSG.frame, 0, newMSG.frame.Length);
@@ -824,7 +824,7 @@ namespace Belvador.Mine
                         }
                     }
 
-                    if (finalMessageCount > 290)
+                    if (ExceededMaxMessageLength || finalMessageCount > 290)
                     {
                         ExceededMaxMessageLength = true;
                         break;
@@ -945,7 +945,7 @@ namespace Belvador.Mine
                     gateway.ReportInterval = Convert.ToDouble(BitConverter.ToUInt32(configurationPage, startIndex + 12)) / 60;
                     gateway.NetworkListInterval = (int)(BitConverter.ToUInt32(configurationPage, startIndex + 16) / 60);
                     gateway.Port = BitConverter.ToUInt16(configurationPage, startIndex + 20);
-                    gateway.PollInterval = BitConverter.ToUInt32(configurationPage, startIndex + 34) / 60.0;
+                    gateway.PollInterval = BitConverter.ToUInt16(configurationPage, startIndex + 34) / 60.0;
                     if (configurationPage[84] == 0)
                         gateway.ServerHostAddress = ExtractIP(configurationPage, startIndex + 64);
                     else
@@ -1203,7 +1203,7 @@ namespace Belvador.Mine
         /// <summary>
         /// Calls each subscriber separately so one failing handler does not stop the others; its
         /// exception is logged with the caller's method name, and a failure while logging is
-        /// swallowed so logging cannot recurse.
+        /// swallowed and not logged again so logging cannot recurse.
         /// </summary>
         private void RaiseEventHelper<T>(EventHandler<T> eventHandler, T eventArgs) where T : EventArgs
         {
@@ -1220,6 +1220,8 @@ namespace Belvador.Mine
                     }
                     catch (Exception ex)
                     {
+                        // A failing log subscriber is not logged again, which would call it anew.
+                        if (eventArgs is HandleLogExceptionEventArgs) continue;
                         try
                         {
                             OnLogException(ex, " MineServer." + new System.Diagnostics.StackFrame(1).GetMethod().Name);

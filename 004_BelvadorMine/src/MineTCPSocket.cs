@@ -123,7 +123,7 @@ namespace Belvador.Mine
 
             try
             {
-                _RunningClients++;
+                Interlocked.Increment(ref _RunningClients);
                 Socket.ReadTimeout = 30000;// 30 Seconds
 
 
@@ -224,7 +224,7 @@ namespace Belvador.Mine
             }
             finally
             {
-                _RunningClients--;
+                Interlocked.Decrement(ref _RunningClients);
                 tcpClient.Close();
             }
         }

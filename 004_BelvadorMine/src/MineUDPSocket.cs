@@ -124,6 +124,7 @@ namespace Belvador.Mine
                 catch (Exception ex)
                 {
                     ServerInstance.OnLogException(ex, "MineUDPSocket.HandleUDPRequestAsync(IAsyncResult ar) -> UdpSocket.BeginReceive(HandleUDPRequestAsync, UdpListener)");
+                    tl.Close();
                     UdpClient nl = UDPListener = new UdpClient(ipe);
                     nl.BeginReceive(new AsyncCallback(HandleUDPRequestAsync), nl);
                 }
@@ -142,7 +143,7 @@ namespace Belvador.Mine
         {
             try
             {
-                _RunningClients++;
+                Interlocked.Increment(ref _RunningClients);
                 int count = Message.Length;
                 if (count < 16)
                 {
@@ -239,7 +240,7 @@ namespace Belvador.Mine
             }
             finally
             {
-                _RunningClients--;
+                Interlocked.Decrement(ref _RunningClients);
             }
         }
 
