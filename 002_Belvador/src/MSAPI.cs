@@ -134,7 +134,7 @@ namespace Belvador
                 byte crc = 0;
                 for (int i = 2; i < (fr[1] + 2); i++)
                 {
-                    crc = Belvador.CRC8.AddStep2CRC(crc, fr[i]);
+                    crc = CRC8.AddStep2CRC(crc, fr[i]);
                 }
                 fr[fr.Length - 1] = crc;
                 return fr;
@@ -298,7 +298,7 @@ namespace Belvador
         #region message logging and console debug output
 
         // formatter for TX/RX message strings
-        string StartNaming(bool isTX)
+        string MessagePrefix(bool isTX)
         {
             string tmp = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.fff: ");
             if (isTX) tmp += "TX: "; else tmp += "RX: ";
@@ -322,7 +322,7 @@ namespace Belvador
 
             while (idx < end)
             {
-                s += (((int)frame[idx] / 16).ToString("X1") + ((int)frame[idx] % 16).ToString("X1") + " ");
+                s += ((frame[idx] / 16).ToString("X1") + (frame[idx] % 16).ToString("X1") + " ");
                 idx++;
             }
             return s;
@@ -331,7 +331,7 @@ namespace Belvador
         // get readable string for frame TX
         public string TX_SHandler()
         {
-            string s = StartNaming(true);
+            string s = MessagePrefix(true);
 
             switch (Command)
             {
@@ -396,9 +396,8 @@ namespace Belvador
         // get readable string for RX frame
         public string RX_SHandler()
         {
-            string s = StartNaming(false);
+            string s = MessagePrefix(false);
 
-            Exception ex;
             byte[] appret, dta;
 
             switch (Command)
@@ -428,9 +427,8 @@ namespace Belvador
                     {
                         OnNetworkStatus(Convert.ToInt64(BitConverter.ToUInt32(frame, CommandIndex + 1)), Convert.ToInt32(BitConverter.ToUInt16(frame, CommandIndex + 5)), Convert.ToInt32(frame[CommandIndex + 7]), Convert.ToInt32(frame[CommandIndex + 8]), Convert.ToInt32(frame[CommandIndex + 9]), Convert.ToInt32(frame[CommandIndex + 10]));
                     }
-                    catch (Exception eo)
+                    catch (Exception ex)
                     {
-                        ex = eo;
                         s += string.Format("\r\nError Reporting Network Status - SID:{0} Status:{1}", BitConverter.ToUInt32(frame, CommandIndex + 1).ToString(), frame[CommandIndex + 10].ToString());
                         RendaDex.WriteExceptionToLog(this, ex);
                     }
@@ -448,9 +446,8 @@ namespace Belvador
                     {
                         OnSensorStatus(Convert.ToInt64(BitConverter.ToUInt32(frame, CommandIndex + 1)), BitConverter.ToUInt16(frame, CommandIndex + 5), Convert.ToInt32(frame[CommandIndex + 7]));
                     }
-                    catch (Exception bj)
+                    catch (Exception ex)
                     {
-                        ex = bj;
                         s += string.Format("\r\nError Reporting Sensor Status - SID:{0} Status:{1}", BitConverter.ToUInt32(frame, CommandIndex + 1).ToString(), frame[CommandIndex + 7].ToString());
                         RendaDex.WriteExceptionToLog(this, ex);
                     }
@@ -523,9 +520,8 @@ namespace Belvador
 
                         }
                     }
-                    catch (Exception boo)
+                    catch (Exception ex)
                     {
-                        ex = boo;
                         s += string.Format("\r\nError Reporting Sector Read - SID:{0} Sector:{1}", BitConverter.ToUInt32(frame, CommandIndex + 1).ToString(), frame[CommandIndex + 5].ToString());
                         RendaDex.WriteExceptionToLog(this, ex);
                     }
@@ -543,9 +539,8 @@ namespace Belvador
                             OnWriteDataAck(Convert.ToInt64(BitConverter.ToUInt32(frame, CommandIndex + 1)), Convert.ToInt32(frame[CommandIndex + 5]));
                         }
                     }
-                    catch (Exception bnn)
+                    catch (Exception ex)
                     {
-                        ex = bnn;
                         s += string.Format("\r\nError Reporting Sector Written - SID:{0} Sector:{1}", BitConverter.ToUInt32(frame, CommandIndex + 1).ToString(), frame[CommandIndex + 5].ToString());
                         RendaDex.WriteExceptionToLog(this, ex);
                     }
@@ -564,11 +559,10 @@ namespace Belvador
 
                     try
                     {
-                        OnACTLAck(Convert.ToInt64(BitConverter.ToUInt32(frame, CommandIndex + 1)), Convert.ToInt32(frame[CommandIndex + 5].ToString()), (frame[CommandIndex + 6] == 0 ? true : false), appret);
+                        OnACTLAck(Convert.ToInt64(BitConverter.ToUInt32(frame, CommandIndex + 1)), Convert.ToInt32(frame[CommandIndex + 5]), frame[CommandIndex + 6] == 0, appret);
                     }
-                    catch (Exception bnnj)
+                    catch (Exception ex)
                     {
-                        ex = bnnj;
                         s += string.Format("\r\nError Reporting Action/Control Command - SID:{0}", BitConverter.ToUInt32(frame, CommandIndex + 1).ToString());
                         RendaDex.WriteExceptionToLog(this, ex);
                     }
@@ -586,9 +580,8 @@ namespace Belvador
                         }
                         OnParentMsg(Convert.ToInt64(BitConverter.ToUInt32(frame, CommandIndex + 1)), Convert.ToInt64(BitConverter.ToUInt32(frame, CommandIndex + 5)), dta);
                     }
-                    catch (Exception ey)
+                    catch (Exception ex)
                     {
-                        ex = ey;
                         s += string.Format("\r\nError Reporting Parent Message - SID:{0} PID:{1}", BitConverter.ToUInt32(frame, CommandIndex + 1).ToString(), BitConverter.ToUInt32(frame, CommandIndex + 5).ToString());
                         RendaDex.WriteExceptionToLog(this, ex);
                     }
@@ -597,10 +590,10 @@ namespace Belvador
                 case CMD_DATA_MESSAGE:
                 case CMD_DATA_MESSAGE_DL:
                     s = GetMessageString(s);
-                    if ((frame[2] & 0x10) > 0) s += " Quiet";
-                    else if ((frame[2] & 0x20) > 0) s += " Low";
-                    else if ((frame[2] & 0x40) > 0) s += " Medium";
-                    else if ((frame[2] & 0x80) > 0) s += " High";
+                    if ((Options & OPTIONS_QUIET_POWER) > 0) s += " Quiet";
+                    else if ((Options & OPTIONS_LOW_POWER) > 0) s += " Low";
+                    else if ((Options & OPTIONS_MED_POWER) > 0) s += " Medium";
+                    else if ((Options & OPTIONS_FULL_POWER) > 0) s += " High";
 
                     try
                     {
@@ -618,9 +611,8 @@ namespace Belvador
                     {
                         OnSensorFirmwareUpdateAck(BitConverter.ToUInt32(frame, CommandIndex + 1), BitConverter.ToUInt32(frame, CommandIndex + 5), BitConverter.ToUInt16(frame, CommandIndex + 9));
                     }
-                    catch (Exception len)
+                    catch (Exception ex)
                     {
-                        ex = len;
                         s += string.Format("\r\nError Reporting sensor firmware update Command - SID:{0}", BitConverter.ToUInt32(frame, CommandIndex + 1).ToString());
                         RendaDex.WriteExceptionToLog(this, ex);
                     }
@@ -635,9 +627,8 @@ namespace Belvador
                     {
                         OnBSNFirmwareUpdatedAck(BitConverter.ToUInt32(frame, CommandIndex + 1), BitConverter.ToUInt32(frame, CommandIndex + 5), BitConverter.ToUInt16(frame, CommandIndex + 9));
                     }
-                    catch (Exception ne)
+                    catch (Exception ex)
                     {
-                        ex = ne;
                         s += string.Format("\r\nError Reporting BSN firmware update Command - GID:{0}", BitConverter.ToUInt32(frame, CommandIndex + 1).ToString());
                         RendaDex.WriteExceptionToLog(this, ex);
                     }
@@ -656,9 +647,8 @@ namespace Belvador
                     {
                         OnBootloaderAck(Convert.ToInt64(BitConverter.ToUInt32(frame, CommandIndex + 1)), frame[CommandIndex + 5], BitConverter.ToUInt16(frame, CommandIndex + 6), frame[CommandIndex + 8]);
                     }
-                    catch (Exception nem)
+                    catch (Exception ex)
                     {
-                        ex = nem;
                         s += string.Format("\r\nError Reporting Bootloader Command - SID:{0}", BitConverter.ToUInt32(frame, CommandIndex + 1).ToString());
                         RendaDex.WriteExceptionToLog(this, ex);
                     }
@@ -715,8 +705,8 @@ namespace Belvador
             get
             {
                 int vv = 0;
-                if (Command == CMD_DATA_MESSAGE) vv = (int)frame[CommandIndex + 7];
-                else if (Command == CMD_DATA_MESSAGE_DL) vv = (int)frame[CommandIndex + 11];
+                if (Command == CMD_DATA_MESSAGE) vv = frame[CommandIndex + 7];
+                else if (Command == CMD_DATA_MESSAGE_DL) vv = frame[CommandIndex + 11];
 
                 if (vv == 0) return 0;
                 return (Convert.ToDouble(vv + 150) / 100);
