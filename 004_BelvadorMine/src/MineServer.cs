@@ -330,7 +330,7 @@ namespace Belvador.Mine
                         persistGateway = true;
                         break;
                     default:
-                        OnLogException(new Exception("Unrecognized Command: " + packet.Response), "SensorServer.ProcessPacket(InboundPacket packet, IGateway sensorGateway, NetworkStream clientStream, IPEndPoint clientEndPoint, UdpClient udpListener)");
+                        OnLogException(new Exception("Unrecognized Command: " + packet.Response), "MineServer.ProcessPacket(InboundPacket packet, Gateway sensorGateway, NetworkStream clientStream, IPEndPoint clientEndPoint, UdpClient udpListener)");
                         ResponseBuffer = ReturnZeroAck(ResponseHeader);
                         break;
                 }
@@ -358,15 +358,14 @@ namespace Belvador.Mine
             }
             catch (Exception ex)
             {
-                OnLogException(ex, "SensorServer.ProcessPacket(InboundPacket packet, IGateway sensorGateway, NetworkStream clientStream, IPEndPoint clientEndPoint, UdpClient udpListener)");
+                OnLogException(ex, "MineServer.ProcessPacket(InboundPacket packet, Gateway sensorGateway, NetworkStream clientStream, IPEndPoint clientEndPoint, UdpClient udpListener)");
             }
         }
 
 
-        #region Prcoess Messages
-        private void ProcessMessages(object objPacket, Gateway gateway)
+        #region Process Messages
+        private void ProcessMessages(InboundPacket packet, Gateway gateway)
         {
-            InboundPacket packet = (InboundPacket)objPacket;
             List<SensorMessage> processedMessages = new List<SensorMessage>();
             try
             {
@@ -419,7 +418,7 @@ namespace Belvador.Mine
                 // Rebuild is not successful if either no minimal modem frame or no checksum at time of rebuild.
                 // making sure the messageheader is good
 
-                if (buffer[index + 4] != 0xC5)
+                if (buffer[index + 4] != MSAPI.START_FRAME_DELIMINATOR)
                     length = 0;
                 else
                 {
@@ -448,7 +447,7 @@ namespace Belvador.Mine
                         // The timestamp counts seconds from 2010-01-01 UTC; a value of 86400 gives
                         // 2010-01-02.
                         UInt32 SDate = BitConverter.ToUInt32(buffer, index);
-                        msg.MessageDate = new DateTime(2010, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds((double)SDate);
+                        msg.MessageDate = new DateTime(2010, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(SDate);
 
                         msg.APNID = APNID;
                         msg.ProtocolVersion = protocolVersion;
@@ -474,16 +473,16 @@ namespace Belvador.Mine
         private void ProcessMessage(MSAPI msg, List<SensorMessage> messageList)
         {
             //Gateway Noise message breaks regular process MSG - should not have to add this if parser was working properly
-            if (msg.frame[0] == 0xC5 && msg.frame[1] == 0x03 && msg.frame[3] == 0xff)
+            if (msg.frame[0] == MSAPI.START_FRAME_DELIMINATOR && msg.frame[1] == 0x03 && msg.frame[3] == 0xff)
                 return;
 
             try
             {
                 Int64 iLongAddy = msg.ExtractCMDAddress();
-                // Commands 85 and 86 carry sensor data and become SensorMessage records;
+                // Data messages carry sensor data and become SensorMessage records;
                 // everything else is handed to RX_SHandler, which reports acknowledgements through
                 // events.
-                if (msg.Command == 85 || msg.Command == 86)
+                if (msg.Command == MSAPI.CMD_DATA_MESSAGE || msg.Command == MSAPI.CMD_DATA_MESSAGE_DL)
                 {
                     SensorMessage sensorMessage = new SensorMessage(Convert.ToUInt32(msg.DM_SensorID), msg.DM_NodeDesc, msg.DM_MessageDate, msg.DM_State, msg.DM_RssiInbound, msg.DM_Voltage, msg.DM_RawData);
                     if (FindSensor(sensorMessage.SensorID) == null)
@@ -583,7 +582,7 @@ namespace Belvador.Mine
         private void HandleParentMessage(object sender, ParentMessageEventArgs e)
         {
         }
-        #endregion //Prcoess Messages
+        #endregion //Process Messages
 
         #region Send Down Messages
 
@@ -809,9 +808,9 @@ namespace Belvador.Mine
                             messageCount++;
                             if (messageCount > packet.MessageCount)
                             {
-                                // Only the first command sent for an urgent sensor is marked with
-                                // priority 2; the rest go with 0.
-                                MSAPI newMSG = new MSAPI(actionControlFrame, (firstActionCommand && sensor.ActionControlCommandIsUrgent) ? (byte)2 : (byte)0);
+                                // Only the first command sent for an urgent sensor is marked
+                                // urgent; the rest go with no options.
+                                MSAPI newMSG = new MSAPI(actionControlFrame, (firstActionCommand && sensor.ActionControlCommandIsUrgent) ? MSAPI.OPTIONS_URGENT : MSAPI.OPTIONS_NONE);
                                 if ((memBuffer.Length + newMSG.frame.Length) > messageSizeLimit) { ExceededMaxMessageLength = true; break; } //if we are over break
                                 firstActionCommand = false;
                                 finalMessageCount++;
@@ -914,7 +913,7 @@ namespace Belvador.Mine
                     // Seconds from the page are turned back into minutes: 300 becomes 5.
                     gateway.ReportInterval = Convert.ToDouble(BitConverter.ToUInt32(configurationPage, startIndex + 12)) / 60;
                     gateway.NetworkListInterval = (int)(BitConverter.ToUInt32(configurationPage, startIndex + 32) / 60);
-                    gateway.ObserveAware = (BitConverter.ToUInt16(configurationPage, startIndex + 36) == 0) ? false : true;
+                    gateway.ObserveAware = BitConverter.ToUInt16(configurationPage, startIndex + 36) != 0;
                     // A zero after the four address bytes marks a numeric IP; otherwise the field
                     // holds a null-terminated host name.
                     if (configurationPage[276] == 0)
@@ -1044,12 +1043,12 @@ namespace Belvador.Mine
                 header[9] = Convert.ToByte(packet.Sequence);
 
                 //Time Sync
-                TimeSpan moteTTL = DateTime.UtcNow.Subtract(new DateTime(2010, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+                TimeSpan sinceEpoch = DateTime.UtcNow.Subtract(new DateTime(2010, 1, 1, 0, 0, 0, DateTimeKind.Utc));
                 // The cast truncates to whole seconds; UInt32 seconds from 2010 last until about
                 // 2146.
-                uint num = (uint)moteTTL.TotalSeconds;
+                uint seconds = (uint)sinceEpoch.TotalSeconds;
 
-                Array.Copy(BitConverter.GetBytes(num), 0, header, 10, 4);
+                Array.Copy(BitConverter.GetBytes(seconds), 0, header, 10, 4);
 
                 //Response code - echo the request
                 header[14] = Convert.ToByte(packet.Response);
