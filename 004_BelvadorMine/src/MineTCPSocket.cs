@@ -119,12 +119,12 @@ namespace Belvador.Mine
         private void HandleTCPClientComm(Object client)
         {
             var tcpClient = (TcpClient)client;
-            var Socket = tcpClient.GetStream();
+            var clientStream = tcpClient.GetStream();
 
             try
             {
                 Interlocked.Increment(ref _RunningClients);
-                Socket.ReadTimeout = 30000;// 30 Seconds
+                clientStream.ReadTimeout = 30000;// 30 Seconds
 
 
                 // Read bytes into buffer. 
@@ -135,7 +135,7 @@ namespace Belvador.Mine
                     int bytes = 0;
                     try
                     {
-                        bytes = Socket.Read(ReceiveMessage, 0, 4096);
+                        bytes = clientStream.Read(ReceiveMessage, 0, 4096);
                     }
                     catch { break; }
 
@@ -154,8 +154,8 @@ namespace Belvador.Mine
                             {
 
                                 byte[] SendMessage = Encoding.ASCII.GetBytes("Success");
-                                Socket.Write(SendMessage, 0, SendMessage.Length);
-                                Socket.Flush();
+                                clientStream.Write(SendMessage, 0, SendMessage.Length);
+                                clientStream.Flush();
                             }
                             else if (message.ToLower().StartsWith("gwp="))
                             {
@@ -169,8 +169,8 @@ namespace Belvador.Mine
                                     else
                                         SendMessage = Encoding.ASCII.GetBytes("CB");
 
-                                    Socket.Write(SendMessage, 0, SendMessage.Length);
-                                    Socket.Flush();
+                                    clientStream.Write(SendMessage, 0, SendMessage.Length);
+                                    clientStream.Flush();
                                 }
                             }
                         }
@@ -202,7 +202,7 @@ namespace Belvador.Mine
                     IP.Security = BitConverter.ToUInt32(Message, 4);
                     IP.Power = BitConverter.ToUInt16(Message, 10);
                     IP.Response = Message[12];
-                    IP.More = (Message[13] != (byte)0x00);
+                    IP.More = (Message[13] != 0x00);
                     IP.MessageCount = BitConverter.ToUInt16(Message, 14);
                     IP.Message = Message;
 
@@ -211,8 +211,7 @@ namespace Belvador.Mine
 
                     if (DesignatedGateway != null)
                     {
-                        String endpoints = String.Format("{0} -> {1}", tcpClient.Client.RemoteEndPoint, tcpClient.Client.LocalEndPoint);
-                        ServerInstance.ProcessPacket(IP, DesignatedGateway, Socket);
+                        ServerInstance.ProcessPacket(IP, DesignatedGateway, clientStream);
                     }
                     else
                         ServerInstance.OnUnknownGateway(IP.GatewayID);

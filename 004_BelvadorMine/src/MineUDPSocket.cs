@@ -190,7 +190,7 @@ namespace Belvador.Mine
                     DesignatedGateway = ServerInstance.FindGateway(IP.GatewayID);
                 IP.Power = BitConverter.ToUInt16(Message, 10);
                 IP.Response = Message[12];
-                IP.More = (Message[13] != (byte)0x00);
+                IP.More = (Message[13] != 0x00);
                 IP.MessageCount = BitConverter.ToUInt16(Message, 14);
                 IP.Message = Message;
 
