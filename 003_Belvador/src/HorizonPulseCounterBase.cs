@@ -11,7 +11,7 @@ namespace Belvador
     //      ProfileType
     //      Data
     //      Create()
-    // NOTE: This class inherits from another file that you cannot see: _ApplicationBase.cs
+    // NOTE: This class inherits from _ApplicationBase (_ApplicationBase.cs)
     public class HorizonPulseCounterBase : _ApplicationBase
     {
         // this is the app id for the Horizon_PulseCounter Application on the server
@@ -59,7 +59,7 @@ namespace Belvador
             Array.Copy(BitConverter.GetBytes(sensorID), 0, frame, 1, 4); // gets the Sensor ID into byte 01 -> 04
             // The message type byte must stay at index 5, the last slot of the 6-byte frame, after
             // the 4-byte ID.
-            frame[5] = (byte)3;                // gets the Message Type Member into byte 05
+            frame[5] = 3;                // gets the Message Type Member into byte 05
 
             return frame;
         }
